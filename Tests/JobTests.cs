@@ -23,9 +23,9 @@ namespace Tests
 
     private static void AssertOrder(DataRow row, Order order)
     {
-      Assert.Equal(new object[] { 1, 100, new DateTime(2003, 2, 11, 10, 30, 0) },
-        new[] { row[OrderColumns.Id.ToString()], row[OrderColumns.CustomerId.ToString()], row[OrderColumns.OrderDate.ToString()] });
-      Assert.Equal(new object[] { 1, 100, new DateTime(2003, 2, 11, 10, 30, 0) }, new object[] { order.Id, order.CustomerId, order.OrderDate });
+      object[] expected = { 1, 100, new DateTime(2003, 2, 11, 10, 30, 0) };
+      Assert.Equal(expected, new[] { row[OrderColumns.Id.ToString()], row[OrderColumns.CustomerId.ToString()], row[OrderColumns.OrderDate.ToString()] });
+      Assert.Equal(expected, new object[] { order.Id, order.CustomerId, order.OrderDate });
     }
 
     // the first two of order 1's three lines

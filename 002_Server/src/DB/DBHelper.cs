@@ -1,3 +1,4 @@
+using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -11,7 +12,8 @@ namespace Server.DB
     {
       System.Text.StringBuilder sb = new System.Text.StringBuilder();
       // pooling is enabled by default for SqlConnection
-      sb.Append(@"user id=sa;password=YOUR_PASSWORD;");
+      // the login is the setting DBLogin in App.config (Server.exe.config)
+      sb.Append(ConfigurationManager.AppSettings["DBLogin"]);
       sb.Append(@"initial catalog=VSLiveSF2003;");
       sb.Append(@"data source=127.0.0.1");
       return new SqlConnection(sb.ToString());

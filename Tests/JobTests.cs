@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Runtime.Remoting;
 using Entity;
@@ -87,7 +88,18 @@ namespace Tests
     public void MissingOrder()
     {
       Assert.Equal(0, Table(Dataset(true).FetchOrder(99), OrderTables.Orders).Rows.Count);
-      Assert.Throws<InvalidOperationException>(() => Custom().FetchOrder(99));
+      int connections = DatabaseConnections();
+      for (int i = 0; i < 3; i++)
+      {
+        Assert.Throws<InvalidOperationException>(() => Custom().FetchOrder(99));
+        Assert.Throws<InvalidOperationException>(() => Custom().FetchOrderAndLines(99, 1));
+      }
+      // a failed read gives its pooled connection back
+      Assert.True(DatabaseConnections() <= connections);
     }
+
+    // established TCP connections to the stand-in's port 1433 (0x0599)
+    private static int DatabaseConnections() => File.ReadLines("/proc/net/tcp").Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+      .Count(f => f[2].EndsWith(":0599") && f[3] == "01");
   }
 }

@@ -32,27 +32,39 @@ namespace Server
     {
       SqlDataReader reader = FetchOrderViaReader(id);
       Order order = new Order();
-      reader.Read();
-      order.Id = reader.GetInt32(0);
-      order.CustomerId = reader.GetInt32(1);
-      order.OrderDate = reader.GetDateTime(2);
-      reader.Close();
+      try
+      {
+        reader.Read();
+        order.Id = reader.GetInt32(0);
+        order.CustomerId = reader.GetInt32(1);
+        order.OrderDate = reader.GetDateTime(2);
+      }
+      finally
+      {
+        reader.Close();
+      }
       return order;
     }
     object IRemotingServer.FetchOrderLines(int id, int countOfRecords)
     {
       SqlDataReader reader = FetchLinesViaReader(id, countOfRecords);
       OrderLines lines = new OrderLines();
-      while (reader.Read())
+      try
       {
-        OrderLine line = new OrderLine();
-        line.ProductId = reader.GetInt32(1);
-        line.PriceForEach = reader.GetSqlMoney(2).ToDecimal();
-        line.NoOfItems = reader.GetInt32(3);
-        line.Comment = reader.GetString(4);
-        lines.Add(line);
+        while (reader.Read())
+        {
+          OrderLine line = new OrderLine();
+          line.ProductId = reader.GetInt32(1);
+          line.PriceForEach = reader.GetSqlMoney(2).ToDecimal();
+          line.NoOfItems = reader.GetInt32(3);
+          line.Comment = reader.GetString(4);
+          lines.Add(line);
+        }
       }
-      reader.Close();
+      finally
+      {
+        reader.Close();
+      }
       return lines;
     }
     public object FetchOrderAndLines(int id, int countOfRecords)
@@ -63,22 +75,28 @@ namespace Server
 
       SqlDataReader reader = FetchOrderAndLinesViaReader(id, countOfRecords);
       Order order = new Order();
-      reader.Read();
-      order.Id = reader.GetInt32(0);
-      order.CustomerId = reader.GetInt32(1);
-      order.OrderDate = reader.GetDateTime(2);
-      // next result set for line items
-      reader.NextResult();
-      while (reader.Read())
+      try
       {
-        Entity.OrderLine line = new Entity.OrderLine();
-        line.ProductId = reader.GetInt32(1);
-        line.PriceForEach = reader.GetSqlMoney(2).ToDecimal();
-        line.NoOfItems = reader.GetInt32(3);
-        line.Comment = reader.GetString(4);
-        order.Lines.Add(line);
+        reader.Read();
+        order.Id = reader.GetInt32(0);
+        order.CustomerId = reader.GetInt32(1);
+        order.OrderDate = reader.GetDateTime(2);
+        // next result set for line items
+        reader.NextResult();
+        while (reader.Read())
+        {
+          Entity.OrderLine line = new Entity.OrderLine();
+          line.ProductId = reader.GetInt32(1);
+          line.PriceForEach = reader.GetSqlMoney(2).ToDecimal();
+          line.NoOfItems = reader.GetInt32(3);
+          line.Comment = reader.GetString(4);
+          order.Lines.Add(line);
+        }
       }
-      reader.Close();
+      finally
+      {
+        reader.Close();
+      }
       return order;
     }
     #endregion

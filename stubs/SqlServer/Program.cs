@@ -1,5 +1,5 @@
 // Stand-in for SQL Server, not a database: answers the three procedures of
-// 002_Server/src/DB/VSLiveSF2003.sql over TDS on 127.0.0.1:1433, from the rows of the text file
+// Server/src/DB/VSLiveSF2003.sql over TDS on 127.0.0.1:1433, from the rows of the text file
 // named as its first argument. Any login is accepted.
 using System;
 using System.Collections.Generic;

@@ -9,17 +9,14 @@ namespace Server
   {
     public static void Main()
     {
-      IChannel chnl = new TcpChannel(8005); // TCP Binary
-      ChannelServices.RegisterChannel(chnl);
+      ChannelServices.RegisterChannel(new TcpChannel(8005)); // TCP Binary
       Console.WriteLine("Channel registered...");
 
       RemotingConfiguration.ApplicationName = "DatasetTestHost";
-      Type type1 = typeof(Server.DatasetServer);
-      Type type2 = typeof(CustomClassServer);
-      RemotingConfiguration.RegisterActivatedServiceType(type1);
-      RemotingConfiguration.RegisterActivatedServiceType(type2);
+      RemotingConfiguration.RegisterActivatedServiceType(typeof(DatasetServer));
+      RemotingConfiguration.RegisterActivatedServiceType(typeof(CustomClassServer));
       Console.WriteLine("Classes registered...");
-      System.Threading.Thread.Sleep(-1);
+      System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
     }
   }
 }

@@ -24,14 +24,14 @@ namespace Server.DB
     {
       // Creates SqlCommand with connection object.
       // Connections are automatically closed in Fill method
-      SqlCommand da = new SqlCommand(spName, GetConnection());
-      da.CommandType = CommandType.StoredProcedure;
+      SqlCommand command = new SqlCommand(spName, GetConnection());
+      command.CommandType = CommandType.StoredProcedure;
       IDataParameter param = new SqlParameter("@id", SqlDbType.Int);
       // Set value of parameters
       param.Value = id;
       // Add it to the command object
-      da.Parameters.Add(param);
-      return da;
+      command.Parameters.Add(param);
+      return command;
     }
     #endregion
 

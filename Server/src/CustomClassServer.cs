@@ -35,9 +35,9 @@ namespace Server
       try
       {
         reader.Read();
-        order.Id = reader.GetInt32(0);
-        order.CustomerId = reader.GetInt32(1);
-        order.OrderDate = reader.GetDateTime(2);
+        order.Id = reader.GetInt32((int)OrderColumns.Id);
+        order.CustomerId = reader.GetInt32((int)OrderColumns.CustomerId);
+        order.OrderDate = reader.GetDateTime((int)OrderColumns.OrderDate);
       }
       finally
       {
@@ -54,10 +54,10 @@ namespace Server
         while (reader.Read())
         {
           OrderLine line = new OrderLine();
-          line.ProductId = reader.GetInt32(1);
-          line.PriceForEach = reader.GetSqlMoney(2).ToDecimal();
-          line.NoOfItems = reader.GetInt32(3);
-          line.Comment = reader.GetString(4);
+          line.ProductId = reader.GetInt32((int)OrderLineColumns.ProductId);
+          line.PriceForEach = reader.GetSqlMoney((int)OrderLineColumns.PriceForEach).ToDecimal();
+          line.NoOfItems = reader.GetInt32((int)OrderLineColumns.NoOfItems);
+          line.Comment = reader.GetString((int)OrderLineColumns.Comment);
           lines.Add(line);
         }
       }
@@ -78,18 +78,18 @@ namespace Server
       try
       {
         reader.Read();
-        order.Id = reader.GetInt32(0);
-        order.CustomerId = reader.GetInt32(1);
-        order.OrderDate = reader.GetDateTime(2);
+        order.Id = reader.GetInt32((int)OrderColumns.Id);
+        order.CustomerId = reader.GetInt32((int)OrderColumns.CustomerId);
+        order.OrderDate = reader.GetDateTime((int)OrderColumns.OrderDate);
         // next result set for line items
         reader.NextResult();
         while (reader.Read())
         {
           Entity.OrderLine line = new Entity.OrderLine();
-          line.ProductId = reader.GetInt32(1);
-          line.PriceForEach = reader.GetSqlMoney(2).ToDecimal();
-          line.NoOfItems = reader.GetInt32(3);
-          line.Comment = reader.GetString(4);
+          line.ProductId = reader.GetInt32((int)OrderLineColumns.ProductId);
+          line.PriceForEach = reader.GetSqlMoney((int)OrderLineColumns.PriceForEach).ToDecimal();
+          line.NoOfItems = reader.GetInt32((int)OrderLineColumns.NoOfItems);
+          line.Comment = reader.GetString((int)OrderLineColumns.Comment);
           order.Lines.Add(line);
         }
       }
